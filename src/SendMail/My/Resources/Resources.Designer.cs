@@ -1,0 +1,59 @@
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.Globalization;
+using System.Reflection;
+using System.Resources;
+using System.Runtime.CompilerServices;
+using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.CompilerServices;
+
+namespace SendMail.My.Resources;
+
+[StandardModule]
+[GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
+[DebuggerNonUserCode]
+[HideModuleName]
+internal sealed class Resources
+{
+	private static ResourceManager resourceMan;
+
+	private static CultureInfo resourceCulture;
+
+	[EditorBrowsable(EditorBrowsableState.Advanced)]
+	internal static ResourceManager ResourceManager
+	{
+		get
+		{
+			if (resourceMan == null)
+			{
+				ResourceManager resourceManager = new ResourceManager("SendMail.Resources", typeof(Resources).Assembly);
+				resourceMan = resourceManager;
+			}
+			return resourceMan;
+		}
+	}
+
+	[EditorBrowsable(EditorBrowsableState.Advanced)]
+	internal static CultureInfo Culture
+	{
+		get
+		{
+			return resourceCulture;
+		}
+		set
+		{
+			resourceCulture = value;
+		}
+	}
+
+	internal static Icon Mail_send_receive
+	{
+		get
+		{
+			object @object = RuntimeHelpers.GetObjectValue(ResourceManager.GetObject("Mail_send_receive", resourceCulture));
+			return (Icon)@object;
+		}
+	}
+}
