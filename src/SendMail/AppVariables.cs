@@ -1,11 +1,10 @@
 using SendMailLibrary;
 using Microsoft.Win32;
 using System.Windows.Forms;
-using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Drawing.Printing;
 using Ionic.Zip; //--> usa la libreria Ionic.Zip.dll (.NET) nella cartella di sviluppo: http://dotnetzip.codeplex.com/
-using Aves.Net.Tools.SDK.Core.ExtensionMethods;
-using Aves.Net.Tools.SDK.Core;
+using Obretor.Net.Tools.SDK.Core.ExtensionMethods;
+using Obretor.Net.Tools.SDK.Core;
 
 namespace SendMail
 {

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using Obretor.Net.Tools.SDK.Core;
+using Obretor.Net.Tools.SDK.Core.ExtensionMethods;
 
 #region Enhanced Collections
 
