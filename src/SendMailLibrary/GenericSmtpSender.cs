@@ -88,13 +88,14 @@ namespace SendMailLibrary
 					if (msg.Sender != null)
 					{
 						// The message's own sender takes precedence over the default. When neither
-						// is set, Sender stays unset.
+						// is set, Sender (and so From) stays unset.
 						eMsg.Sender = new System.Net.Mail.MailAddress(msg.Sender.Address, msg.Sender.DisplayName);
 					}
 					else if (!_DefaultSenderAddress.IsNullOrWhitespaces())
 					{
 						eMsg.Sender = new System.Net.Mail.MailAddress(_DefaultSenderAddress);
 					}
+					eMsg.From = eMsg.Sender;
 					if ((msg.Recipients != null))
 					{
 						foreach (MailAddress recipient in msg.Recipients)
