@@ -769,6 +769,7 @@ namespace SendMail
                                 mail.SetCCRecipients(  recipientToCC);
                                 mail.SetBCCRecipients( recipientsOnCCN);
                                 mail.Subject = subject;
+                                mail.SendDirectly = !ShowMailBeforeSending;
                                 if (!string.IsNullOrEmpty(firmaMail))
                                 {
                                     // 2016.04 - Ridondanza per forzare l'aggiunta dell'a capo ad una firma automatica dell'email.
