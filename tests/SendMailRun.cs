@@ -17,7 +17,8 @@ namespace SendMail.Tests
 	/// </summary>
 	public sealed class SendMailRun : IDisposable
 	{
-		private static readonly string BuiltProgramDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "bin", "SendMail"));
+		public static readonly string RepoDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+		private static readonly string BuiltProgramDir = Path.Combine(RepoDir, "bin", "SendMail");
 
 		private readonly Process _SmtpServer;
 
@@ -107,6 +108,16 @@ namespace SendMail.Tests
 		{
 			string line = mail.Split('\n').First(l => l.StartsWith(name + ": ", StringComparison.OrdinalIgnoreCase));
 			return line.Substring(name.Length + 2).Trim();
+		}
+
+		/// <summary>
+		/// The decoded content of the mail's attachment with that file name.
+		/// </summary>
+		public static string Attachment(string mail, string fileName)
+		{
+			var part = System.Text.RegularExpressions.Regex.Match(mail, "filename=\"?" + System.Text.RegularExpressions.Regex.Escape(fileName) + "\"?\r?\n\r?\n([A-Za-z0-9+/=\r\n]+)");
+			Assert.True(part.Success, "No attachment " + fileName);
+			return Encoding.UTF8.GetString(Convert.FromBase64String(part.Groups[1].Value));
 		}
 
 		public void Dispose()
