@@ -620,9 +620,7 @@ namespace SendMail
                             }
                             else if (Operators.CompareString(EMAE, "@NOME", false) == 0)
                             {
-                                // @NOME takes its value from index 7 rather than 6, so it expects
-                                // one extra separator character after the tag.
-                                AppVariables.nome = line.Substring(7).Trim();
+                                AppVariables.nome = line.Substring(6).Trim();
                             }
                             else if (Operators.CompareString(EMAE, "@FILE", false) == 0)
                             {
