@@ -65,7 +65,7 @@ namespace SendMail.Tests
 				string report = Assert.Single(run.Mails);
 				Assert.Equal("assistenza@example.com", SendMailRun.Header(report, "X-RcptTo"));
 				Assert.Equal("Errore: Impossibile inviare un email", SendMailRun.Header(report, "Subject"));
-				Assert.Contains("manca.pdf", SendMailRun.Attachment(report, "SendMail.log"));
+				Assert.Contains("manca.pdf", SendMailRun.TextAttachment(report, "SendMail.log"));
 			}
 		}
 	}

@@ -111,14 +111,16 @@ namespace SendMail.Tests
 		}
 
 		/// <summary>
-		/// The decoded content of the mail's attachment with that file name.
+		/// The decoded content of the mail's attachment whose file name matches the pattern.
 		/// </summary>
-		public static string Attachment(string mail, string fileName)
+		public static byte[] Attachment(string mail, string fileNamePattern)
 		{
-			var part = System.Text.RegularExpressions.Regex.Match(mail, "filename=\"?" + System.Text.RegularExpressions.Regex.Escape(fileName) + "\"?\r?\n\r?\n([A-Za-z0-9+/=\r\n]+)");
-			Assert.True(part.Success, "No attachment " + fileName);
-			return Encoding.UTF8.GetString(Convert.FromBase64String(part.Groups[1].Value));
+			var part = System.Text.RegularExpressions.Regex.Match(mail, "filename=\"?" + fileNamePattern + "\"?\r?\n\r?\n([A-Za-z0-9+/=\r\n]+)");
+			Assert.True(part.Success, "No attachment " + fileNamePattern);
+			return Convert.FromBase64String(part.Groups[1].Value);
 		}
+
+		public static string TextAttachment(string mail, string fileName) => Encoding.UTF8.GetString(Attachment(mail, System.Text.RegularExpressions.Regex.Escape(fileName)));
 
 		public void Dispose()
 		{

@@ -16,7 +16,7 @@ namespace SendMail.Tests
 				Assert.Equal("anna@example.com, bruno@example.com, carla@example.com", SendMailRun.Header(mail, "X-RcptTo"));
 				Assert.Contains("carla@example.com", SendMailRun.Header(mail, "Cc"));
 				Assert.Equal("Fattura 12", SendMailRun.Header(mail, "Subject"));
-				Assert.Contains("Buongiorno,\nin allegato la fattura.", mail.Replace("\r\n", "\n"));
+				Assert.Contains("\n\nBuongiorno,\nin allegato la fattura.\n", mail);
 			}
 		}
 
