@@ -1293,12 +1293,12 @@ namespace SendMail
                         line = streamReader.ReadLine().Trim();
                         if (Operators.CompareString(line, "", false) != 0)
                         {
-                            if (Operators.CompareString(line.Substring(0, 4), "@FILE", false) == 0)
+                            if (Operators.CompareString(line.Substring(0, 5), "@FILE", false) == 0)
                             {
-                                var fileStreamReader = Obretor.Net.Tools.SDK.Core.ObretorUtils.File.OpenTerminalFile(line.Substring(7));
+                                var fileStreamReader = Obretor.Net.Tools.SDK.Core.ObretorUtils.File.OpenTerminalFile(line.Substring(6));
                                 try
                                 {
-                                    data_to_clipboard.AppendLine("@FILT=" + line.Substring(7));
+                                    data_to_clipboard.AppendLine("@FILT=" + line.Substring(6));
                                     while (!fileStreamReader.EndOfStream)
                                     {
                                         data_to_clipboard.AppendLine(fileStreamReader.ReadLine());
