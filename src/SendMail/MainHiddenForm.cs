@@ -386,10 +386,11 @@ namespace SendMail
                     }
                 }
 
-                // The dialog stays open with its close button shown. Close in finally then ends
-                // the application through FormClosing.
+                // The dialog stays open with its close button shown until the countdown ends or
+                // the user closes it. Close in finally then ends the application through FormClosing.
                 MyApp.ProgressDialog.CloseDialogButtonVisible = true;
                 Application.DoEvents();
+                WaitAppTermination(3);
             }
             catch (Exception ex)
             {
