@@ -15,7 +15,6 @@ namespace SendMail.My;
 internal sealed class MyProject
 {
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	[MyGroupCollection("System.Windows.Forms.Form", "Create__Instance__", "Dispose__Instance__", "My.MyProject.Forms")]
 	internal sealed class MyForms
 	{
 		public MainHiddenForm m_MainHiddenForm;
