@@ -477,8 +477,9 @@ namespace SendMail
                 if (!MyApp.ConsoleMode)
                 {
                     MyApp.ProgressDialog.CloseDialogRequested += ProgressDialog_CloseDialogRequested;
-                    // The progress dialog exists only outside console mode. Closing it closes the
-                    // hidden form too, which ends the application.
+                    // The progress dialog exists only outside console mode. Its close button closes
+                    // only the dialog: that ends the countdown, and the Close in the finally of
+                    // MainWorker_RunWorkerCompleted ends the application.
                     MyApp.ProgressDialog.Show(this, true, false);
                     MyApp.ProgressDialog.ReportProgress("Inizializzazione", "Inizializzazione in corso...", string.Empty);
                 }
@@ -1417,7 +1418,6 @@ namespace SendMail
         private void ProgressDialog_CloseDialogRequested(object Sender, EventArgs Args)
         {
             MyApp.ProgressDialog.Close();
-            Close();
         }
 
         #endregion
