@@ -81,15 +81,23 @@ namespace SendMail.Tests
 
 		public string Start(string requestPath)
 		{
-			var startInfo = new ProcessStartInfo("mono", $"{Path.Combine(ProgramDir, "SendMail.exe")} {requestPath} -s") { UseShellExecute = false, RedirectStandardOutput = true };
-			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = RegistryDir;
-			using (Process program = Process.Start(startInfo))
+			using (Process program = StartProcess(requestPath + " -s"))
 			{
 				string output = program.StandardOutput.ReadToEnd();
 				Assert.True(program.WaitForExit(60000), "SendMail did not end");
 				return output;
 			}
+		}
+
+		/// <summary>
+		/// Starts the program with these arguments; its output can be read from StandardOutput.
+		/// </summary>
+		public Process StartProcess(string arguments)
+		{
+			var startInfo = new ProcessStartInfo("mono", $"{Path.Combine(ProgramDir, "SendMail.exe")} {arguments}") { UseShellExecute = false, RedirectStandardOutput = true };
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = RegistryDir;
+			return Process.Start(startInfo);
 		}
 
 		/// <summary>

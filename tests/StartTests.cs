@@ -1,3 +1,6 @@
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace SendMail.Tests
@@ -17,6 +20,48 @@ namespace SendMail.Tests
 				Assert.Contains("carla@example.com", SendMailRun.Header(mail, "Cc"));
 				Assert.Equal("Fattura 12", SendMailRun.Header(mail, "Subject"));
 				Assert.Contains("\n\nBuongiorno,\nin allegato la fattura.\n", mail);
+			}
+		}
+
+		[Fact]
+		public void ChiudiClickedDuringTheClosingCountdownEndsTheProgram()
+		{
+			using (var run = new SendMailRun())
+			{
+				run.WriteFile("request.stp", "@SMTX 127.0.0.1", "@FROM ufficio@example.com", "@A___ anna@example.com", "@OGGE Fattura 12", "@EOM_");
+				using (Process program = run.StartProcess(Path.Combine(run.Dir, "request.stp")))
+				{
+					try
+					{
+						// The countdown of 3 seconds starts once the mail is sent.
+						for (int attempt = 0; !(File.Exists(Path.Combine(run.ProgramDir, "Log", "Tools", "SendMail.log")) && run.Log.Contains("Email correttamente inviata")); attempt++)
+						{
+							Assert.True(attempt < 300, "The mail was not sent");
+							Thread.Sleep(50);
+						}
+						string window = Xdotool("search --onlyvisible --name \"Send Mail\"").Trim();
+						Xdotool($"mousemove --window {window} 327 99 click 1");
+
+						Assert.True(program.WaitForExit(10000), "SendMail did not end after Chiudi");
+						Assert.EndsWith("Applicazione terminata", run.Log.TrimEnd());
+					}
+					finally
+					{
+						if (!program.HasExited)
+							program.Kill();
+					}
+				}
+			}
+		}
+
+		private static string Xdotool(string arguments)
+		{
+			using (Process xdotool = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+			{
+				string output = xdotool.StandardOutput.ReadToEnd();
+				xdotool.WaitForExit();
+				Assert.Equal(0, xdotool.ExitCode);
+				return output;
 			}
 		}
 
