@@ -26,7 +26,8 @@ namespace SendMail.Tests
 		public string ProgramDir => Path.Combine(Dir, "SendMail");
 		public string TempDir => Path.Combine(Dir, "Temp");
 		public string RegistryDir => Path.Combine(Dir, "registry");
-		public string Log => File.ReadAllText(Path.Combine(ProgramDir, "Log", "Tools", "SendMail.log"));
+		public string LogPath => Path.Combine(ProgramDir, "Log", "Tools", "SendMail.log");
+		public string Log => File.ReadAllText(LogPath);
 
 		public SendMailRun()
 		{

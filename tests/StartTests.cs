@@ -34,7 +34,7 @@ namespace SendMail.Tests
 					try
 					{
 						// The countdown of 3 seconds starts once the mail is sent.
-						for (int attempt = 0; !(File.Exists(Path.Combine(run.ProgramDir, "Log", "Tools", "SendMail.log")) && run.Log.Contains("Email correttamente inviata")); attempt++)
+						for (int attempt = 0; !(File.Exists(run.LogPath) && run.Log.Contains("Email correttamente inviata")); attempt++)
 						{
 							Assert.True(attempt < 300, "The mail was not sent");
 							Thread.Sleep(50);
