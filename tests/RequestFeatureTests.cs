@@ -1,6 +1,10 @@
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace SendMail.Tests
@@ -11,17 +15,56 @@ namespace SendMail.Tests
 	public class RequestFeatureTests
 	{
 		[Fact]
-		public void SmtpSendsWithTheSettingsOfEmailIniAndItsCcFirst()
+		public void SmtpSendsWithTheSettingsOfEmailIniAndItsCcFirstInTheFormatOfSendmailIni()
 		{
 			using (var run = new SendMailRun())
 			{
 				run.WriteIni("email.ini", "[smtp]", "smtp=localhost", "from=ufficio@example.com", "cc=copia@example.com;", "usr=", "psw=");
+				run.WriteIni("sendmail.ini", "[impostazioni]", "formatomail=HTML");
 
 				run.Send("@SMTP", "@A___ anna@example.com", "@CC__ carla@example.com", "@OGGE Ordine", "@CORP Testo", "@EOM_");
 
 				string mail = Assert.Single(run.Mails);
 				Assert.Equal("ufficio@example.com", SendMailRun.Header(mail, "X-MailFrom"));
 				Assert.Equal("anna@example.com, copia@example.com, carla@example.com", SendMailRun.Header(mail, "X-RcptTo"));
+				Assert.StartsWith("text/html", SendMailRun.Header(mail, "Content-Type"));
+			}
+		}
+
+		[Fact]
+		public void SmtpLoginIsNotSentToAServerWithoutTls()
+		{
+			using (var run = new SendMailRun())
+			{
+				var server = new TcpListener(IPAddress.Parse("127.0.0.2"), 25);
+				server.Start();
+				var commands = new StringBuilder();
+				var serving = Task.Run(() =>
+				{
+					try
+					{
+						while (true)
+							using (TcpClient client = server.AcceptTcpClient())
+							using (var reader = new StreamReader(client.GetStream()))
+							using (var writer = new StreamWriter(client.GetStream()) { NewLine = "\r\n", AutoFlush = true })
+							{
+								writer.WriteLine("220 localhost");
+								for (string line; (line = reader.ReadLine()) != null; commands.AppendLine(line))
+									writer.WriteLine(line.StartsWith("EHLO") ? "250-localhost\r\n250 AUTH LOGIN PLAIN" : line.StartsWith("QUIT") ? "221 localhost" : "502 5.5.1 Comando non disponibile");
+							}
+					}
+					catch (SocketException)
+					{
+					}
+				});
+
+				run.Send("@SMTX 127.0.0.2", "@USRX mrossi", "@PSWX segreta", "@FROM ufficio@example.com", "@A___ anna@example.com", "@OGGE Login", "@EOM_");
+				server.Stop();
+				serving.Wait();
+
+				Assert.StartsWith("EHLO", commands.ToString());
+				Assert.DoesNotContain("AUTH", commands.ToString());
+				Assert.Contains("Invio email fallito", run.Log);
 			}
 		}
 

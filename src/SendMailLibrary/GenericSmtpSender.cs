@@ -83,7 +83,9 @@ namespace SendMailLibrary
 
 				AppendInfoLog("Invio mail - Inizio preparazione");
 
-				System.Net.Mail.MailMessage eMsg = new System.Net.Mail.MailMessage();
+				using System.Net.Mail.MailMessage eMsg = new System.Net.Mail.MailMessage();
+				// Mono's MailMessage.Dispose leaves the attachment files open, so they are disposed too.
+				using AttachmentCollection eMsgAttachments = eMsg.Attachments;
 				{
 					if (msg.Sender != null)
 					{
@@ -130,22 +132,25 @@ namespace SendMailLibrary
 
 					eMsg.Subject = msg.Subject.GetNotNull(string.Empty);
 					eMsg.Body = msg.Body.GetNotNull(string.Empty);
+					eMsg.IsBodyHtml = msg.BodyIsHtml;
 				}
 
 				AppendInfoLog("Invio mail - Mail preparata");
 
-				SmtpClient smtp = new SmtpClient();
+				using SmtpClient smtp = new SmtpClient();
 				smtp.Host = _ServerSMTP;
-				// Port 25 is always used. No SSL is enabled on this client.
+				// Port 25 is always used.
 				smtp.Port = 25;
 
-				// Credentials are attached when either user or password is non-empty. With both
-				// empty, the client keeps its default credential settings.
+				// Credentials are attached when either user or password is non-empty, and then
+				// only over SSL (STARTTLS). With both empty, the client keeps its default
+				// credential settings.
 				if (!(string.IsNullOrEmpty(_User) & string.IsNullOrEmpty(_Password)))
 				{
 					NetworkCredential credentials = new NetworkCredential(_User, _Password);
 					smtp.UseDefaultCredentials = false;
 					smtp.Credentials = credentials;
+					smtp.EnableSsl = true;
 				}
 
 				smtp.Send(eMsg);
@@ -165,7 +170,7 @@ namespace SendMailLibrary
 
 		private bool EmailAddressCheck(string emailAddress)
 		{
-			string pattern = @"^([a-z0-9_-])+([.a-z0-9_-])*@([a-z0-9-])+(.[a-z0-9-]+)*.([a-z]{2,6})$";
+			string pattern = @"^([a-z0-9_-])+([.a-z0-9_-])*@([a-z0-9-])+(\.[a-z0-9-]+)*\.([a-z]{2,6})$";
 			Match emailAddressMatch = Regex.Match(emailAddress.ToLower(), pattern);
 			if (emailAddressMatch.Success)
 				return true;

@@ -69,19 +69,20 @@ namespace SendMailLibrary {
 				return false;
 			}
 
-			if (MailTo.Trim().LastIndexOf(";") != -1) {
+			if (MailTo.Trim().EndsWith(";")) {
 				MailTo = MailTo.Trim().Substring(0, (Strings.Len(MailTo.Trim()) - 1));
 			}
 
-			if (this._from.Trim().LastIndexOf(";") != -1) {
+			if (this._from.Trim().EndsWith(";")) {
 				this._from = this._from.Trim().Substring(0, (Strings.Len(this._from.Trim()) - 1));
 			}
 
-			// The whole list is checked as a single address, so a list holding more than one
-			// address fails this check.
-			if (!this.EmailAddressCheck(MailTo.Trim())) {
-				err = "L'indirizzo mail di destinazione '" + MailTo.Trim() + "' non è corretto.";
-				return false;
+			// Each address of the list is checked on its own.
+			foreach (var mailTo in MailTo.Split(';')) {
+				if (!(string.IsNullOrEmpty(mailTo.Trim())) && !this.EmailAddressCheck(mailTo.Trim())) {
+					err = "L'indirizzo mail di destinazione '" + mailTo.Trim() + "' non è corretto.";
+					return false;
+				}
 			}
 
 			if (!this.EmailAddressCheck(this._from)) {
@@ -92,7 +93,9 @@ namespace SendMailLibrary {
 			try {
 
 				AppendInfoLog("Invio mail - Creazione messaggio");
-				System.Net.Mail.MailMessage _email = new System.Net.Mail.MailMessage();
+				using System.Net.Mail.MailMessage _email = new System.Net.Mail.MailMessage();
+				// Mono's MailMessage.Dispose leaves the attachment files open, so they are disposed too.
+				using System.Net.Mail.AttachmentCollection _emailAttachments = _email.Attachments;
 				// Gestione indirizzo mail dal quale viene inviato il messaggio
 				AppendInfoLog("Invio mail - Aggiunta: FROM");
 				_email.From = new System.Net.Mail.MailAddress(this._from);
@@ -144,16 +147,18 @@ namespace SendMailLibrary {
 				System.Net.Mail.SmtpClient SmtpClient = new System.Net.Mail.SmtpClient();
 				SmtpClient.Host = _serverSMTP;
 				SmtpClient.Port = 25;
-				// Credentials are set when either the user or the password is not empty; with both
-				// empty, the client's default credentials are left in place.
+				// Credentials are set when either the user or the password is not empty, and are
+				// then sent only over SSL (STARTTLS); with both empty, the client's default
+				// credentials are left in place.
 				if ((_user != "") | (_password != "")) {
 					System.Net.NetworkCredential credentials = new System.Net.NetworkCredential(_user, _password);
 					SmtpClient.UseDefaultCredentials = false;
 					SmtpClient.Credentials = credentials;
+					SmtpClient.EnableSsl = true;
 				}
 				SmtpClient.Send(_email);
-				// Reached only after a successful send, so the message and its attachment streams
-				// stay undisposed when Send throws.
+				// Disposed here after a send; using also disposes the message and its attachment
+				// streams when Send throws.
 				_email.Dispose();
 				AppendInfoLog("Invio mail - Completato");
 				return true;
@@ -168,7 +173,7 @@ namespace SendMailLibrary {
 
 		#region Metodi privati
 		private bool EmailAddressCheck(string emailAddress) {
-			string pattern = "^([a-z0-9_-])+([.a-z0-9_-])*@([a-z0-9-])+(.[a-z0-9-]+)*.([a-z]{2,6})$";
+			string pattern = "^([a-z0-9_-])+([.a-z0-9_-])*@([a-z0-9-])+(\\.[a-z0-9-]+)*\\.([a-z]{2,6})$";
 			System.Text.RegularExpressions.Match emailAddressMatch = System.Text.RegularExpressions.Regex.Match(emailAddress.ToLower(), pattern);
 			if (emailAddressMatch.Success)
 				return true;
