@@ -66,6 +66,8 @@ namespace SendMail.Tests
 				Assert.Equal("assistenza@example.com", SendMailRun.Header(report, "X-RcptTo"));
 				Assert.Equal("Errore: Impossibile inviare un email", SendMailRun.Header(report, "Subject"));
 				Assert.Contains("manca.pdf", SendMailRun.TextAttachment(report, "SendMail.log"));
+				Assert.Contains("Invio email fallito", run.Log);
+				Assert.DoesNotContain("Email correttamente inviata", run.Log);
 			}
 		}
 	}

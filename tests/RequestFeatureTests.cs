@@ -111,16 +111,18 @@ namespace SendMail.Tests
 			{
 				run.WriteIni("sendmail.ini", "[invio password]", "Gentile <<NOME>>,", "utente <<LOGIN>>, password <<PASSWORD>>", "[/invio password]", "[invio archiviadoc]", "@SEND si", "@SMTP 127.0.0.1", "@FROM archivio@example.com", "@CC2_ copia@example.com", "Documenti archiviati.", "[/invio archiviadoc]");
 
-				run.Send("@SMTX 127.0.0.1", "@FROM ufficio@example.com", "@A___ anna@example.com", "@OGGE Credenziali", "@PSW_", "@LOGI mrossi", "@PASS segreta", "@NOME Mario Rossi", "@CORP ignorato", "@EOM_");
+				run.Send("@SMTX 127.0.0.1", "@FROM ufficio@example.com", "@A___ anna@example.com", "@OGGE Credenziali", "@PSW_", "@LOGI mrossi", "@PASS segreta", "@NOME Mario Rossi", "@CORP ignorato", "@EOM_", "@A___ carla@example.com", "@OGGE Altre credenziali", "@PSW_", "@LOGI cbianchi", "@PASS altra", "@NOME Carla Bianchi", "@EOM_");
 				run.Send("@TIPO ARCHIVIADOC", "@A___ bruno@example.com", "@OGGE Archivio", "@EOM_");
 
 				string[] mails = run.Mails;
-				Assert.Equal(2, mails.Length);
+				Assert.Equal(3, mails.Length);
 				Assert.Contains("\n\nGentile Mario Rossi,\nutente mrossi, password segreta\n", mails[0]);
 				Assert.DoesNotContain("ignorato", mails[0]);
-				Assert.Equal("archivio@example.com", SendMailRun.Header(mails[1], "X-MailFrom"));
-				Assert.Equal("bruno@example.com, copia@example.com", SendMailRun.Header(mails[1], "X-RcptTo"));
-				Assert.Contains("\n\n@SEND si\n@SMTP 127.0.0.1\n@FROM archivio@example.com\n@CC2_ copia@example.com\nDocumenti archiviati.\n", mails[1]);
+				Assert.Contains("\n\nGentile Carla Bianchi,\nutente cbianchi, password altra\n", mails[1]);
+				Assert.DoesNotContain("segreta", mails[1]);
+				Assert.Equal("archivio@example.com", SendMailRun.Header(mails[2], "X-MailFrom"));
+				Assert.Equal("bruno@example.com, copia@example.com", SendMailRun.Header(mails[2], "X-RcptTo"));
+				Assert.Contains("\n\n@SEND si\n@SMTP 127.0.0.1\n@FROM archivio@example.com\n@CC2_ copia@example.com\nDocumenti archiviati.\n", mails[2]);
 			}
 		}
 
@@ -145,7 +147,7 @@ namespace SendMail.Tests
 		{
 			using (var run = new SendMailRun())
 			{
-				run.Send("@SMTX 127.0.0.1", "@FROM ufficio@example.com", "@A___ anna@example.com", "@OGGE Prima", "@CORP Corpo uno", "@EOM_", "@A___ bruno@example.com", "@OGGE Seconda", "@CORP Corpo due", "@EOM_");
+				run.Send("@SMTX 127.0.0.1", "@FROM ufficio@example.com", "@A___ anna@example.com", "@OGGE Prima", "@CORP Corpo uno", "@EOM_", "@FROM vendite@example.com", "@A___ bruno@example.com", "@OGGE Seconda", "@CORP Corpo due", "@EOM_");
 
 				string[] mails = run.Mails;
 				Assert.Equal(2, mails.Length);
@@ -153,6 +155,7 @@ namespace SendMail.Tests
 				var second = mails.Single(m => SendMailRun.Header(m, "Subject") == "Seconda");
 				Assert.Equal("anna@example.com", SendMailRun.Header(first, "X-RcptTo"));
 				Assert.Equal("bruno@example.com", SendMailRun.Header(second, "X-RcptTo"));
+				Assert.Equal("vendite@example.com", SendMailRun.Header(second, "X-MailFrom"));
 				Assert.Contains("\n\nCorpo uno\n", first);
 				Assert.DoesNotContain("Corpo uno", second);
 			}

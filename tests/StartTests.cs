@@ -78,10 +78,15 @@ namespace SendMail.Tests
 		}
 
 		[Fact]
-		public void RequestWithoutEomEndsWithItsWarning()
+		public void EmptyRequestOrOneWithoutEomEndsWithItsWarning()
 		{
 			using (var run = new SendMailRun())
 			{
+				File.WriteAllText(Path.Combine(run.Dir, "vuoto.stp"), "");
+				run.Start(Path.Combine(run.Dir, "vuoto.stp"));
+				Assert.Contains("Formato del file in ingresso non valido", run.Log);
+
+				File.Delete(run.LogPath);
 				run.Send("@SMTX 127.0.0.1", "@FROM ufficio@example.com", "@A___ anna@example.com", "@OGGE Senza fine");
 
 				Assert.Contains("Formato del file in ingresso non valido", run.Log);

@@ -852,6 +852,9 @@ namespace SendMail
                                 recipientsOnCCN = "";
                                 subject = "";
                                 AppVariables._corpo = "";
+                                AppVariables._corpoSendmailIni = "";
+                                passwordFlag = false;
+                                mailSenderParams.Clear();
                                 attachmentsFilePaths.Clear();
                             }
                             else if (Operators.CompareString(EMAE, "@TIPO", false) == 0)
@@ -1189,8 +1192,8 @@ namespace SendMail
                     // ---------------------------------
                     string errorMessage = string.Empty;
                     // Each request is sent on its own. A failure is recorded and the loop goes on
-                    // to the next request, so the method still returns true after per-message
-                    // failures.
+                    // to the next request; the method returns false once a failure came with an
+                    // error message.
                     if (!emailSendRequest.Sender.InviaMail(emailSendRequest.Message, ref errorMessage, ref isKeepAttachmentsFileAllowed))
                     {
                         // Gestione degli errori in caso di irregulates
@@ -1236,7 +1239,7 @@ namespace SendMail
                     }
                 }
 
-                return true;
+                return raisedExceptions_tmp.Count == 0;
             }
             catch (Exception ex)
             {
@@ -1257,10 +1260,9 @@ namespace SendMail
             using (var streamReader = Obretor.Net.Tools.SDK.Core.ObretorUtils.File.OpenTerminalFile(nomeFile))
             {
                 string linea1 = streamReader.ReadLine();
-                // Only the first line is checked for the "LOCALE" marker. If the file is empty,
-                // ReadLine returns null, so the Contains call would throw and no result would be
-                // returned.
-                if (linea1.Contains("LOCALE"))
+                // Only the first line is checked for the "LOCALE" marker. An empty file has no
+                // first line and is not for the terminal.
+                if (linea1.GetNotNull().Contains("LOCALE"))
                 {
                     return true;
                 }

@@ -23,7 +23,7 @@ namespace SendMail
         {
             // The address is lower-cased before matching, so only lower-case letters need to
             // appear in the pattern. The final part must be 2 to 6 letters.
-            string mailPattern = "^([a-z0-9_-])+([.a-z0-9_-])*@([a-z0-9-])+(.[a-z0-9-]+)*.([a-z]{2,6})$";
+            string mailPattern = "^([a-z0-9_-])+([.a-z0-9_-])*@([a-z0-9-])+(\\.[a-z0-9-]+)*\\.([a-z]{2,6})$";
             Match match = Regex.Match(emailAddress.ToLower(), mailPattern);
             if (match.Success)
                 return true;
@@ -108,14 +108,15 @@ namespace SendMail
             {
                 if (File.Exists(outputZipFilePath))
                     File.Delete(outputZipFilePath);
-                ZipFile zip = new ZipFile(outputZipFilePath);
+                using ZipFile zip = new ZipFile(outputZipFilePath);
                 // An empty directory name places every file at the archive root.
                 zip.AddFiles(inputFilesPath, "");
                 zip.Save();
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MyApp.Logs.AppendError(ex, true);
                 return false;
             }
         }
@@ -134,7 +135,8 @@ namespace SendMail
             {
                 {
                     RegistryKey withBlock = Registry.ClassesRoot;
-                    dmc = withBlock.OpenSubKey(@"mailto\shell\open\command").GetValue("").ToString();
+                    using (RegistryKey commandKey = withBlock.OpenSubKey(@"mailto\shell\open\command"))
+                        dmc = commandKey.GetValue("").ToString();
                 }
                 valore = dmc;
 
