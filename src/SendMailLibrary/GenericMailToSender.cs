@@ -169,12 +169,12 @@ namespace SendMailLibrary
         }
 
         /// <summary>
-        /// HTML-encodes, then replaces CR LF pairs with "%0d", e.g. "A &amp; B\r\nC" gives "A
-        /// &amp;amp; B%0dC". A lone "\n" is left as it is.
+        /// URI-escapes the value, e.g. "A & B\r\nC" gives "A%20%26%20B%0D%0AC", so no CR LF pair
+        /// is left for the replace below.
         /// </summary>
         private string encodeValue(string value)
         {
-            value = HttpUtility.HtmlEncode(value);
+            value = Uri.EscapeDataString(value);
 
             value = value.Replace(System.Environment.NewLine, "%0d");
 

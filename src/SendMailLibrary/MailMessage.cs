@@ -12,7 +12,7 @@ namespace SendMailLibrary
 		{
 			Undefined = 0,
 			OutlookStyle,
-			MozillaStyle = 1
+			MozillaStyle
 		}
 
 		private MailAddress _Sender;

@@ -75,9 +75,9 @@ namespace SendMailLibrary {
 					if (Testo.Length >= 255) {
 						Random rnd = new Random();
 						int rndInt = rnd.Next(9999);
-						// PadRight puts zeros after the digits: 7 gives "7000", so different
-						// random values can produce the same file name.
-						temppath = PathsUtils.CombineWinPath(TempDirectoryPath, string.Format("Allegato_{0}.txt", rndInt.ToString().PadRight(4, '0')));
+						// PadLeft puts zeros before the digits: 7 gives "0007", so each random
+						// value gives its own file name.
+						temppath = PathsUtils.CombineWinPath(TempDirectoryPath, string.Format("Allegato_{0}.txt", rndInt.ToString().PadLeft(4, '0')));
 						File.WriteAllText(temppath, Testo);
 						// aggiungo questo allegato agli allegati
 						this.FileAllegati = FileAllegati == null ? new[] { temppath } : FileAllegati.Concat(new[] { temppath }).ToArray();
