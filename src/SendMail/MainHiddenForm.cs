@@ -637,8 +637,7 @@ namespace SendMail
                             else if (Operators.CompareString(EMAE, "@FILT", false) == 0)
                             {
                                 // file da prelevare dalla clipboard
-                                string[] filePathParts = new string[] { MyApp.ObretorTempDirPath, Path.GetFileName(line.Substring(6).Trim()) };
-                                string filePath = PathsUtils.CombineWinPath(filePathParts);
+                                string filePath = PathsUtils.CombineWinPath(MyApp.ObretorTempDirPath, Path.GetFileName(line.Substring(6).Trim()));
                                 attachmentsFilePaths.Add(filePath);
                                 // While this flag is true, untagged lines are treated as
                                 // attachment content rather than ignored. Only @FINF resets it.
@@ -798,7 +797,7 @@ namespace SendMail
                                 // HTML is used only when "formatomail" in the [impostazioni]
                                 // section is exactly HTML, ignoring case and surrounding spaces.
                                 // Any other value, or a missing one, means plain text.
-                                mail.BodyIsHtml = (Operators.CompareString(MyApp.SendMailIniFile.GetValue("impostazioni", "formatomail", string.Empty).Trim().ToUpper(), "HTML", false) != 0) ? false : true;
+                                mail.BodyIsHtml = Operators.CompareString(MyApp.SendMailIniFile.GetValue("impostazioni", "formatomail", string.Empty).Trim().ToUpper(), "HTML", false) == 0;
 
                                 if (attachmentsFilePaths.Count is not 0)
                                 {
@@ -910,8 +909,7 @@ namespace SendMail
 
             {
                 // Controllo se il file __sendmail.ini__ esiste
-                bool SendmailIniFileExists = default;
-                SendmailIniFileExists = System.IO.File.Exists(MyApp.SendMailIniFilePath);
+                bool SendmailIniFileExists = System.IO.File.Exists(MyApp.SendMailIniFilePath);
 
                 // se il file esiste, elaboro le righe
                 if (SendmailIniFileExists)
@@ -949,9 +947,7 @@ namespace SendMail
                                         // before the start marker, the loop runs zero times.
                                         iniz_cond += 1;
                                         fine_cond -= 1;
-                                        int k = iniz_cond;
-                                        var loopTo = fine_cond;
-                                        for (int p = k; p <= loopTo; p++)
+                                        for (int p = iniz_cond; p <= fine_cond; p++)
                                         {
                                             // passo riga per riga la condizione individuata e se trova un nome di tag
                                             // mi preleva la parte successiva e mi va a formare l'oggetto per l'invio del messaggio
@@ -1019,9 +1015,7 @@ namespace SendMail
                                     {
                                         iniz_cond += 1;
                                         fine_cond -= 1;
-                                        int k = iniz_cond;
-                                        var loopTo1 = fine_cond;
-                                        for (int p = k; p <= loopTo1; p++)
+                                        for (int p = iniz_cond; p <= fine_cond; p++)
                                         {
                                             string tmpline = totale_righe[p];
                                             if (tmpline.Contains("@SMTP"))
@@ -1062,8 +1056,7 @@ namespace SendMail
             {
                 // Salva l'ultima data di invio degli allegati richiesti dall'applicazione AssistenzaOnLine.
                 // Gli allegati vengono inviati solo in caso di invio dell'email andato a buon fine.
-                string[] pathParts = new string[] { MyApp.ObretorTempDirPath, "SendMail-KeepAttachments.tmp" };
-                string filePath = PathsUtils.CombineWinPath(pathParts);
+                string filePath = PathsUtils.CombineWinPath(MyApp.ObretorTempDirPath, "SendMail-KeepAttachments.tmp");
                 if (File.Exists(filePath))
                 {
                     // The old file is deleted first because AppendAllText would otherwise add a
@@ -1097,8 +1090,7 @@ namespace SendMail
             // keys and "*" are skipped without stopping the loop, so numbering gaps are allowed.
             do
             {
-                string line = string.Empty;
-                line = MyApp.EmailIniFile.GetValue("Firma mail", j.ToString(), string.Empty).Trim();
+                string line = MyApp.EmailIniFile.GetValue("Firma mail", j.ToString(), string.Empty).Trim();
                 if (Operators.CompareString(line, "", false) != 0 && Operators.CompareString(line, "*", false) != 0)
                 {
                     firmaBuilder.Append(line);

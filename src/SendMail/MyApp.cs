@@ -126,10 +126,9 @@ internal abstract class MyApp
 		catch (Exception ex)
 		{
 			ProjectData.SetProjectError(ex);
-			Exception ex2 = ex;
 			if (_Logs != null)
 			{
-				_Logs.AppendError(ex2.ToString());
+				_Logs.AppendError(ex.ToString());
 			}
 			_Initialized = false;
 			ProjectData.ClearProjectError();

@@ -45,7 +45,7 @@ namespace SendMail
 
                 // Joins every segment except the last, which keeps a trailing backslash. For
                 // example, "C:\App\Bin" with "..\x.ini" gives "C:\App\x.ini".
-                for (int i = 0, loopTo = dir.Length - 1; i <= loopTo; i++)
+                for (int i = 0; i <= dir.Length - 1; i++)
                 {
                     if (i != dir.Length - 1)
                         appo += dir[i] + @"\";
@@ -133,11 +133,8 @@ namespace SendMail
 
             try
             {
-                {
-                    RegistryKey withBlock = Registry.ClassesRoot;
-                    using (RegistryKey commandKey = withBlock.OpenSubKey(@"mailto\shell\open\command"))
-                        dmc = commandKey.GetValue("").ToString();
-                }
+                using (RegistryKey commandKey = Registry.ClassesRoot.OpenSubKey(@"mailto\shell\open\command"))
+                    dmc = commandKey.GetValue("").ToString();
                 valore = dmc;
 
                 // The checks run in order, so "OUTLOOK.EXE" matches before the Outlook Express

@@ -28,50 +28,46 @@ namespace SendMailLibrary
 				err = string.Empty;
 				AppendInfoLog("Invio mail - Inizio preparazione");
 				MapiMailMessage mailMessage = new MapiMailMessage();
-				MapiMailMessage mailMessage2 = mailMessage;
 				// An explicit sender always wins. The default address is used only when no sender
 				// is set and the default is not blank.
 				if (msg.Sender != null)
 				{
-					mailMessage2.Sender = new MapiMailAddress(msg.Sender.Address, msg.Sender.DisplayName);
+					mailMessage.Sender = new MapiMailAddress(msg.Sender.Address, msg.Sender.DisplayName);
 				}
 				else if (!StringExtensions.IsNullOrWhitespaces(_DefaultSenderAddress))
 				{
-					mailMessage2.Sender = new MapiMailAddress(_DefaultSenderAddress);
+					mailMessage.Sender = new MapiMailAddress(_DefaultSenderAddress);
 				}
 				if (msg.Recipients != null)
 				{
 					foreach (MailAddress recipient in msg.Recipients)
 					{
-						mailMessage2.Recipients.Add(new MapiMailAddress(recipient.Address, recipient.DisplayName));
+						mailMessage.Recipients.Add(new MapiMailAddress(recipient.Address, recipient.DisplayName));
 					}
 				}
 				if (msg.CCRecipients != null)
 				{
 					foreach (MailAddress cCRecipient in msg.CCRecipients)
 					{
-						mailMessage2.CCRecipients.Add(new MapiMailAddress(cCRecipient.Address, cCRecipient.DisplayName));
+						mailMessage.CCRecipients.Add(new MapiMailAddress(cCRecipient.Address, cCRecipient.DisplayName));
 					}
 				}
 				if (msg.BCCRecipients != null)
 				{
 					foreach (MailAddress bCCRecipient in msg.BCCRecipients)
 					{
-						mailMessage2.BCCRecipients.Add(new MapiMailAddress(bCCRecipient.Address, bCCRecipient.DisplayName));
+						mailMessage.BCCRecipients.Add(new MapiMailAddress(bCCRecipient.Address, bCCRecipient.DisplayName));
 					}
 				}
 				if (msg.Attachments != null)
 				{
 					foreach (string attachment in msg.Attachments)
 					{
-						mailMessage2.Attachments.Add(attachment);
+						mailMessage.Attachments.Add(attachment);
 					}
 				}
-				mailMessage2.Subject = StringExtensions.GetNotNull(msg.Subject, string.Empty);
-				mailMessage2.Body = StringExtensions.GetNotNull(msg.Body, string.Empty);
-				// Only the alias is cleared; mailMessage still holds the prepared message used
-				// below.
-				mailMessage2 = null;
+				mailMessage.Subject = StringExtensions.GetNotNull(msg.Subject, string.Empty);
+				mailMessage.Body = StringExtensions.GetNotNull(msg.Body, string.Empty);
 				AppendInfoLog("Invio mail - Mail preparata");
 				using (MapiService mapiService = new MapiService())
 				{
@@ -98,9 +94,8 @@ namespace SendMailLibrary
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception ex2 = ex;
-				AppendErrorLog("Invio mail", ex2);
-				err = ex2.Message;
+				AppendErrorLog("Invio mail", ex);
+				err = ex.Message;
 				ProjectData.ClearProjectError();
 				return false;
 			}

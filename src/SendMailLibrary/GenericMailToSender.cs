@@ -106,10 +106,8 @@ namespace SendMailLibrary
                 {
                     if (addedSomething) strb.Append("&");
 
-                    string msgBody = msg.Body;
-
                     strb.AppendFormat("body={0}",
-                        encodeValue(msgBody));
+                        encodeValue(msg.Body));
                   
                     
                     

@@ -33,13 +33,10 @@ namespace SendMailLibrary {
 								, string UserName
 								, string UserPassword) {
 			InvioSMTP sm = new InvioSMTP(TempDirectoryPath, MailFormat);
-			{
-				var withBlock = sm;
-				withBlock._from = Da.Trim();
-				withBlock._serverSMTP = SmtpServer;
-				withBlock._user = UserName;
-				withBlock._password = UserPassword;
-			}
+			sm._from = Da.Trim();
+			sm._serverSMTP = SmtpServer;
+			sm._user = UserName;
+			sm._password = UserPassword;
 			return sm;
 		}
 		protected InvioSMTP(string TempDirectoryPath, string MailFormat):base(TempDirectoryPath, MailFormat) {

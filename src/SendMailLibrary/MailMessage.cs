@@ -140,8 +140,7 @@ namespace SendMailLibrary
 			{
 				return;
 			}
-			string[] array2 = array;
-			foreach (string mailAddress in array2)
+			foreach (string mailAddress in array)
 			{
 				// Addresses that fail validation are dropped silently, so the list can end up
 				// empty without any error.
@@ -177,8 +176,7 @@ namespace SendMailLibrary
 			{
 				return;
 			}
-			string[] array2 = array;
-			foreach (string mailAddress in array2)
+			foreach (string mailAddress in array)
 			{
 				if (MailUtils.ValidateEmailAddress(mailAddress))
 				{
@@ -211,8 +209,7 @@ namespace SendMailLibrary
 			{
 				return;
 			}
-			string[] array2 = array;
-			foreach (string mailAddress in array2)
+			foreach (string mailAddress in array)
 			{
 				if (MailUtils.ValidateEmailAddress(mailAddress))
 				{

@@ -51,15 +51,14 @@ namespace SendMailLibrary {
 				err = string.Empty;
 
 				message = new MapiMailMessage();
-				MapiMailMessage message2 = message;
 
 				AppendInfoLog("Invio mail - Imposta oggetto");
 				// GetNotNull swaps a null subject or body for an empty string, so MAPI always gets
 				// text.
-				message2.Subject = Oggetto.GetNotNull(string.Empty);
+				message.Subject = Oggetto.GetNotNull(string.Empty);
 				AppendInfoLog("Invio mail - Imposta BODY");
-				message2.Body = Testo.GetNotNull(string.Empty);
-				message2.Display = _display;
+				message.Body = Testo.GetNotNull(string.Empty);
+				message.Display = _display;
 
 				AppendInfoLog("Invio mail - Imposta TO");
 
@@ -67,7 +66,7 @@ namespace SendMailLibrary {
 				// missing recipient causes no error here.
 				foreach (var mail in controllaMail(MailTo, ';')) {
 					if (!(string.IsNullOrEmpty(mail))) {
-						message2.Recipients.Add(mail, MapiMailMessage.RecipientType.To);
+						message.Recipients.Add(mail, MapiMailMessage.RecipientType.To);
 					}
 				}
 
@@ -75,7 +74,7 @@ namespace SendMailLibrary {
 				if (CC != null) {
 					foreach (var mail in controllaMail(CC, ';')) {
 						if (!(string.IsNullOrEmpty(mail))) {
-							message2.Recipients.Add(mail, MapiMailMessage.RecipientType.CC);
+							message.Recipients.Add(mail, MapiMailMessage.RecipientType.CC);
 						}
 					}
 				}
@@ -84,7 +83,7 @@ namespace SendMailLibrary {
 				if (CCN != null) {
 					foreach (var mail in controllaMail(CCN, ';')) {
 						if (!(string.IsNullOrEmpty(mail))) {
-							message2.Recipients.Add(mail, MapiMailMessage.RecipientType.BCC);
+							message.Recipients.Add(mail, MapiMailMessage.RecipientType.BCC);
 						}
 					}
 				}
@@ -93,15 +92,14 @@ namespace SendMailLibrary {
 				if (FileAllegati != null) {
 					foreach (var FileAllegato in FileAllegati) {
 						if (!(string.IsNullOrEmpty(FileAllegato))) {
-							message2.Files.Add(FileAllegato);
+							message.Files.Add(FileAllegato);
 						}
 					}
 				}
 
 				// ShowMail reports failure as text, and an empty or whitespace-only result counts
 				// as success.
-				err = message2.ShowMail();
-				message2 = null;
+				err = message.ShowMail();
 				AppendInfoLog("Invio mail - Completato");
 				return err.IsNullOrWhitespaces();
 			} catch (Exception ex) {

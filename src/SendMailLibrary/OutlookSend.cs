@@ -98,31 +98,30 @@ namespace SendMailLibrary {
 				}
 				AppendInfoLog("Invio mail - Preparazione");
 				Outlook.MailItem moMailItem = (Outlook.MailItem)((Outlook._Application)moApp).CreateItem(Outlook.OlItemType.olMailItem);
-				Outlook.MailItem newMail = moMailItem;
-				((Outlook._MailItem)newMail).To = this.MailTo;
-				((Outlook._MailItem)newMail).CC = this.CC;
-				((Outlook._MailItem)newMail).BCC = this.CCN;
-				((Outlook._MailItem)newMail).Subject = this.Oggetto;
+				((Outlook._MailItem)moMailItem).To = this.MailTo;
+				((Outlook._MailItem)moMailItem).CC = this.CC;
+				((Outlook._MailItem)moMailItem).BCC = this.CCN;
+				((Outlook._MailItem)moMailItem).Subject = this.Oggetto;
 
 				// Errors while setting the body are logged and ignored, so the mail still goes
 				// out, possibly with no body.
 				try {
 					switch ((this.MailFormat.ToLower())) {
 						case "txt":
-							((Outlook._MailItem)newMail).BodyFormat = Outlook.OlBodyFormat.olFormatPlain;
-							((Outlook._MailItem)newMail).Body = this.Testo;
+							((Outlook._MailItem)moMailItem).BodyFormat = Outlook.OlBodyFormat.olFormatPlain;
+							((Outlook._MailItem)moMailItem).Body = this.Testo;
 							break;
 						case "html":
-							((Outlook._MailItem)newMail).BodyFormat = Outlook.OlBodyFormat.olFormatHTML;
-							((Outlook._MailItem)newMail).HTMLBody = this.Testo.Replace("\r\n", "<br>");
+							((Outlook._MailItem)moMailItem).BodyFormat = Outlook.OlBodyFormat.olFormatHTML;
+							((Outlook._MailItem)moMailItem).HTMLBody = this.Testo.Replace("\r\n", "<br>");
 							break;
 						case "rtf":
-							((Outlook._MailItem)newMail).BodyFormat = Outlook.OlBodyFormat.olFormatRichText;
-							((Outlook._MailItem)newMail).Body = this.Testo;
+							((Outlook._MailItem)moMailItem).BodyFormat = Outlook.OlBodyFormat.olFormatRichText;
+							((Outlook._MailItem)moMailItem).Body = this.Testo;
 							break;
 						default:
-							((Outlook._MailItem)newMail).BodyFormat = Outlook.OlBodyFormat.olFormatPlain;
-							((Outlook._MailItem)newMail).Body = this.Testo;
+							((Outlook._MailItem)moMailItem).BodyFormat = Outlook.OlBodyFormat.olFormatPlain;
+							((Outlook._MailItem)moMailItem).Body = this.Testo;
 							break;
 					}
 				} catch (Exception ex) {
@@ -131,19 +130,18 @@ namespace SendMailLibrary {
 
 				AppendInfoLog("Invio mail - Aggiunta allegati");
 				foreach (var FileAllegato in Allegati) {
-					((Outlook._MailItem)newMail).Attachments.Add(FileAllegato, Outlook.OlAttachmentType.olByValue, Type.Missing, Type.Missing);
+					((Outlook._MailItem)moMailItem).Attachments.Add(FileAllegato, Outlook.OlAttachmentType.olByValue, Type.Missing, Type.Missing);
 				}
 				AppendInfoLog("Invio mail - Risoluzione indirizzi e salvataggio");
-				((Outlook._MailItem)newMail).Recipients.ResolveAll();
-				((Outlook._MailItem)newMail).Save();
+				((Outlook._MailItem)moMailItem).Recipients.ResolveAll();
+				((Outlook._MailItem)moMailItem).Save();
 				if (_msgMostra) {
 					AppendInfoLog("Invio mail - Visualizzazione");
-					((Outlook._MailItem)newMail).Display(true);  //mostra il messaggaio di posta
+					((Outlook._MailItem)moMailItem).Display(true);  //mostra il messaggaio di posta
 				} else {
 					AppendInfoLog("Invio mail - Invio");
-					((Outlook._MailItem)newMail).Send(); //invia il messaggio
+					((Outlook._MailItem)moMailItem).Send(); //invia il messaggio
 				}
-				newMail = null;
 				AppendInfoLog("Invio mail - Operazione completata");
 				return true;
 			} catch (Exception ex) {

@@ -60,7 +60,7 @@ namespace SendMailLibrary
 				}
 				catch (System.Exception ex)
 				{
-					if ((object)n.moApp == null)
+					if (n.moApp == null)
 					{
 						try
 						{
@@ -72,7 +72,7 @@ namespace SendMailLibrary
 						}
 					}
 
-					if ((object)n.moApp == null)
+					if (n.moApp == null)
 					{
 						return null;
 					}
@@ -153,9 +153,8 @@ namespace SendMailLibrary
 				AppendInfoLog("Invio mail - Salvataggio");
 				oMessage.Save();
 
-				bool bSend = msg.SendDirectly;
 				//invio del messaggio
-				if (bSend)
+				if (msg.SendDirectly)
 				{
 					AppendInfoLog("Invio mail - Invio diretto in corso...");
 					oMessage.Send();

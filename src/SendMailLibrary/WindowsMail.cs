@@ -40,7 +40,6 @@ namespace SendMailLibrary {
 		public override bool InviaMail(ref string err, ref bool mailSentAsyncronously) {
 			try {
 				mailSentAsyncronously = false; // Il processo di WindowsLiveMail generato è sempre sincrono
-				LiveMapi obj = lm;
 				// With no To address, the CC list or else the BCC list is moved into To, so
 				// LiveMapi always gets a main recipient.
 				if (this.MailTo == "") {
@@ -55,31 +54,30 @@ namespace SendMailLibrary {
 				}
 
 				//Imposto i destinatari
-				obj.AddRecipientTo(this.MailTo);
+				lm.AddRecipientTo(this.MailTo);
 				if (this.CC != "") {
-					obj.AddRecipientCC(this.CC);
+					lm.AddRecipientCC(this.CC);
 				}
 				if (this.CCN != "") {
-					obj.AddRecipientBCC(this.CCN);
+					lm.AddRecipientBCC(this.CCN);
 				}
 
 				//Aggiungo gli allegati
 				if (FileAllegati != null) {
 					foreach (var FileAllegato in FileAllegati) {
 						if (!(string.IsNullOrEmpty(FileAllegato))) {
-							obj.AddAttachment(FileAllegato);
+							lm.AddAttachment(FileAllegato);
 						}
 					}
 				}
 				if (_display) {
 					// Both calls return error text, and an empty or whitespace-only result counts
 					// as success.
-					err = obj.SendMailPopup(this.Oggetto, this.Testo);
+					err = lm.SendMailPopup(this.Oggetto, this.Testo);
 				} else {
-					err = obj.SendMailDirect(this.Oggetto, this.Testo);
+					err = lm.SendMailDirect(this.Oggetto, this.Testo);
 				}
 
-				obj = null;
 				return (err.IsNullOrWhitespaces());
 			} catch (Exception ex) {
 				AppendErrorLog("Invio mail", ex);
