@@ -53,11 +53,11 @@ internal abstract class MyApp
 			{
 				if (My.MyProject.Application.Info.Version.Revision > 0)
 				{
-					_FullAppTitle = string.Format("{0} v.{1}.{2}.{3} (T{4})", "Send Mail", My.MyProject.Application.Info.Version.Major, My.MyProject.Application.Info.Version.Minor, My.MyProject.Application.Info.Version.Build, My.MyProject.Application.Info.Version.Revision);
+					_FullAppTitle = string.Format("{0} v.{1}.{2}.{3} (T{4})", APPLICATION_TITLE, My.MyProject.Application.Info.Version.Major, My.MyProject.Application.Info.Version.Minor, My.MyProject.Application.Info.Version.Build, My.MyProject.Application.Info.Version.Revision);
 				}
 				else
 				{
-					_FullAppTitle = string.Format("{0} v.{1}.{2}.{3}", "Send Mail", My.MyProject.Application.Info.Version.Major, My.MyProject.Application.Info.Version.Minor, My.MyProject.Application.Info.Version.Build);
+					_FullAppTitle = string.Format("{0} v.{1}.{2}.{3}", APPLICATION_TITLE, My.MyProject.Application.Info.Version.Major, My.MyProject.Application.Info.Version.Minor, My.MyProject.Application.Info.Version.Build);
 				}
 			}
 			return _FullAppTitle;
