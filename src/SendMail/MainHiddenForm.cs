@@ -555,32 +555,32 @@ namespace SendMail
                         if (line.Length >= 5)
                         {
                             // Gen-2016 - Ricerco l'@EMAE nella sua posizione standard
-                            string EMAE = line.Substring(0, 5).ToUpper();
-                            if (Operators.CompareString(EMAE, "@EMAE", false) == 0)
+                            string tag = line.Substring(0, 5).ToUpper();
+                            if (Operators.CompareString(tag, "@EMAE", false) == 0)
                             {
                                 // The error-report address is kept across messages. A later @EMAE
                                 // line replaces it for the whole run, not just for the next
                                 // message.
                                 onErrorRecipients = line.Substring(6);
                             }
-                            else if (Operators.CompareString(EMAE, "@PSW_", false) == 0)
+                            else if (Operators.CompareString(tag, "@PSW_", false) == 0)
                             {
                                 passwordFlag = true;
                             }
-                            else if (Operators.CompareString(EMAE, "@LOGI", false) == 0)
+                            else if (Operators.CompareString(tag, "@LOGI", false) == 0)
                             {
                                 AppVariables.login = line.Substring(6);
                             }
-                            else if (Operators.CompareString(EMAE, "@PASS", false) == 0)
+                            else if (Operators.CompareString(tag, "@PASS", false) == 0)
                             {
                                 AppVariables.password = line.Substring(6);
                             }
-                            else if (Operators.CompareString(EMAE, "@BOM_", false) == 0)
+                            else if (Operators.CompareString(tag, "@BOM_", false) == 0)
                             {
                                 // scarto la riga
                                 continue;
                             }
-                            else if (Operators.CompareString(EMAE, "@A___", false) == 0)
+                            else if (Operators.CompareString(tag, "@A___", false) == 0)
                             {
                                 var recipientsList = line.Substring(6).Trim().Split(';');
                                 foreach (int j in Enumerable.Range(0, recipientsList.Length))
@@ -589,7 +589,7 @@ namespace SendMail
                                         recipients = recipients + Utils.CambiaDominioEmail(recipientsList[j]) + "; ";
                                 }
                             }
-                            else if (Operators.CompareString(EMAE, "@CC__", false) == 0)
+                            else if (Operators.CompareString(tag, "@CC__", false) == 0)
                             {
                                 var recipientsList = line.Substring(6).Trim().Split(';');
                                 foreach (int j in Enumerable.Range(0, recipientsList.Length))
@@ -598,7 +598,7 @@ namespace SendMail
                                         recipientToCC = recipientToCC + Utils.CambiaDominioEmail(recipientsList[j]) + "; ";
                                 }
                             }
-                            else if (Operators.CompareString(EMAE, "@CCN_", false) == 0)
+                            else if (Operators.CompareString(tag, "@CCN_", false) == 0)
                             {
                                 var recipientsList = line.Substring(6).Trim().Split(';');
                                 foreach (int j in Enumerable.Range(0, recipientsList.Length))
@@ -607,11 +607,11 @@ namespace SendMail
                                         recipientsOnCCN = recipientsOnCCN + Utils.CambiaDominioEmail(recipientsList[j]) + "; ";
                                 }
                             }
-                            else if (Operators.CompareString(EMAE, "@OGGE", false) == 0)
+                            else if (Operators.CompareString(tag, "@OGGE", false) == 0)
                             {
                                 subject = line.Substring(6).Trim();
                             }
-                            else if (Operators.CompareString(EMAE, "@CORP", false) == 0)
+                            else if (Operators.CompareString(tag, "@CORP", false) == 0)
                             {
                                 // Body lines accumulate in a shared static field and are joined
                                 // with CRLF. The field is cleared only after @EOM_, so any text
@@ -620,11 +620,11 @@ namespace SendMail
                                 AppVariables._corpo = AppVariables._corpo + line.Substring(6).Trim();
                                 AppVariables._corpo = AppVariables._corpo + "\r\n";
                             }
-                            else if (Operators.CompareString(EMAE, "@NOME", false) == 0)
+                            else if (Operators.CompareString(tag, "@NOME", false) == 0)
                             {
                                 AppVariables.nome = line.Substring(6).Trim();
                             }
-                            else if (Operators.CompareString(EMAE, "@FILE", false) == 0)
+                            else if (Operators.CompareString(tag, "@FILE", false) == 0)
                             {
                                 // 2016.06 - Prelevo i path dei files allegati
                                 if (!string.IsNullOrEmpty(line.Substring(6).Trim()))
@@ -634,7 +634,7 @@ namespace SendMail
                                     attachmentsFilePaths.Add(Utils.checkPath(line.Substring(6).Trim()));
                                 }
                             }
-                            else if (Operators.CompareString(EMAE, "@FILT", false) == 0)
+                            else if (Operators.CompareString(tag, "@FILT", false) == 0)
                             {
                                 // file da prelevare dalla clipboard
                                 string filePath = PathsUtils.CombineWinPath(MyApp.ObretorTempDirPath, Path.GetFileName(line.Substring(6).Trim()));
@@ -648,13 +648,13 @@ namespace SendMail
                                 // dereferences null.
                                 newAttachmentFileStreamWriter = new StreamWriter(filePath);
                             }
-                            else if (Operators.CompareString(EMAE, "@SHOW", false) == 0)
+                            else if (Operators.CompareString(tag, "@SHOW", false) == 0)
                             {
                                 // ora si visualizza solo se lo si vuol vedere
                                 if (Operators.CompareString(line.Substring(6).Trim().ToUpper(), "SI", false) == 0)
                                     ShowMailBeforeSending = true;
                             }
-                            else if (Operators.CompareString(EMAE, "@SMTP", false) == 0)
+                            else if (Operators.CompareString(tag, "@SMTP", false) == 0)
                             {
                                 AppVariables.send = "si";
                                 AppVariables.smtp = MyApp.EmailIniFile.GetValue("smtp", "smtp", string.Empty);
@@ -663,7 +663,7 @@ namespace SendMail
                                 smtp_username = MyApp.EmailIniFile.GetValue("smtp", "usr", string.Empty);
                                 smtp_password = MyApp.EmailIniFile.GetValue("smtp", "psw", string.Empty);
                             }
-                            else if (Operators.CompareString(EMAE, "@FINF", false) == 0)
+                            else if (Operators.CompareString(tag, "@FINF", false) == 0)
                             {
                                 if (newAttachmentFileStreamWriter != null)
                                 {
@@ -672,13 +672,13 @@ namespace SendMail
 
                                 TakeAttachment = false;
                             }
-                            else if (Operators.CompareString(EMAE, "@SMTX", false) == 0)
+                            else if (Operators.CompareString(tag, "@SMTX", false) == 0)
                             {
                                 AppVariables.send = "si";
                                 isSmtpClient = true;
                                 AppVariables.smtp = line.Substring(6).Trim();
                             }
-                            else if (Operators.CompareString(EMAE, "@USRX", false) == 0)
+                            else if (Operators.CompareString(tag, "@USRX", false) == 0)
                             {
                                 if (isSmtpClient)
                                 {
@@ -689,7 +689,7 @@ namespace SendMail
                                     smtp_username = "";
                                 }
                             }
-                            else if (Operators.CompareString(EMAE, "@PSWX", false) == 0)
+                            else if (Operators.CompareString(tag, "@PSWX", false) == 0)
                             {
                                 if (isSmtpClient)
                                 {
@@ -700,18 +700,18 @@ namespace SendMail
                                     smtp_password = "";
                                 }
                             }
-                            else if (Operators.CompareString(EMAE, "@FROM", false) == 0)
+                            else if (Operators.CompareString(tag, "@FROM", false) == 0)
                             {
                                 if (isSmtpClient)
                                     AppVariables.from_smtp = line.Substring(6).Trim();
                             }
-                            else if (Operators.CompareString(EMAE, "@MOVE", false) == 0)
+                            else if (Operators.CompareString(tag, "@MOVE", false) == 0)
                             {
                                 // ora si trova di default
                                 if (Operators.CompareString(line.Substring(6).Trim().ToUpper(), "NO", false) == 0)
                                     TpProvenienza = false;
                             }
-                            else if (Operators.CompareString(EMAE, "@EOM_", false) == 0)
+                            else if (Operators.CompareString(tag, "@EOM_", false) == 0)
                             {
                                 // @EOM_ closes one message. Everything gathered since the previous
                                 // @EOM_ becomes one MailSendRequest, so a single input file can
@@ -856,7 +856,7 @@ namespace SendMail
                                 mailSenderParams.Clear();
                                 attachmentsFilePaths.Clear();
                             }
-                            else if (Operators.CompareString(EMAE, "@TIPO", false) == 0)
+                            else if (Operators.CompareString(tag, "@TIPO", false) == 0)
                             {
                                 if (Operators.CompareString(line.Substring(6).Trim().ToUpper(), "ARCHIVIADOC", false) == 0)
                                 {

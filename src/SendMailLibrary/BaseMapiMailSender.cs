@@ -47,16 +47,16 @@ namespace SendMailLibrary
 				}
 				if (msg.CCRecipients != null)
 				{
-					foreach (MailAddress cCRecipient in msg.CCRecipients)
+					foreach (MailAddress ccRecipient in msg.CCRecipients)
 					{
-						mailMessage.CCRecipients.Add(new MapiMailAddress(cCRecipient.Address, cCRecipient.DisplayName));
+						mailMessage.CCRecipients.Add(new MapiMailAddress(ccRecipient.Address, ccRecipient.DisplayName));
 					}
 				}
 				if (msg.BCCRecipients != null)
 				{
-					foreach (MailAddress bCCRecipient in msg.BCCRecipients)
+					foreach (MailAddress bccRecipient in msg.BCCRecipients)
 					{
-						mailMessage.BCCRecipients.Add(new MapiMailAddress(bCCRecipient.Address, bCCRecipient.DisplayName));
+						mailMessage.BCCRecipients.Add(new MapiMailAddress(bccRecipient.Address, bccRecipient.DisplayName));
 					}
 				}
 				if (msg.Attachments != null)

@@ -114,9 +114,9 @@ namespace SendMailLibrary
 					}
 					if ((msg.BCCRecipients != null))
 					{
-						foreach (MailAddress recipientCC in msg.BCCRecipients)
+						foreach (MailAddress recipientBCC in msg.BCCRecipients)
 						{
-							eMsg.Bcc.Add(new System.Net.Mail.MailAddress(recipientCC.Address, recipientCC.DisplayName));
+							eMsg.Bcc.Add(new System.Net.Mail.MailAddress(recipientBCC.Address, recipientBCC.DisplayName));
 						}
 					}
 					if ((msg.Attachments != null))

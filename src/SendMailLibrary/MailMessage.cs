@@ -126,21 +126,21 @@ namespace SendMailLibrary
 			{
 				return;
 			}
-			char c = ',';
+			char separator = ',';
 			if (addresses.Contains(";"))
 			{
-				c = ';';
+				separator = ';';
 			}
 			else if (addresses.Contains(","))
 			{
-				c = ',';
+				separator = ',';
 			}
-			string[] array = addresses.Trim().Split(new char[1] { c }, StringSplitOptions.RemoveEmptyEntries);
-			if (array == null || array.Length <= 0)
+			string[] splitAddresses = addresses.Trim().Split(new char[1] { separator }, StringSplitOptions.RemoveEmptyEntries);
+			if (splitAddresses == null || splitAddresses.Length <= 0)
 			{
 				return;
 			}
-			foreach (string mailAddress in array)
+			foreach (string mailAddress in splitAddresses)
 			{
 				// Addresses that fail validation are dropped silently, so the list can end up
 				// empty without any error.
@@ -162,21 +162,21 @@ namespace SendMailLibrary
 			{
 				return;
 			}
-			char c = ',';
+			char separator = ',';
 			if (addresses.Contains(";"))
 			{
-				c = ';';
+				separator = ';';
 			}
 			else if (addresses.Contains(","))
 			{
-				c = ',';
+				separator = ',';
 			}
-			string[] array = addresses.Trim().Split(new char[1] { c }, StringSplitOptions.RemoveEmptyEntries);
-			if (array == null || array.Length <= 0)
+			string[] splitAddresses = addresses.Trim().Split(new char[1] { separator }, StringSplitOptions.RemoveEmptyEntries);
+			if (splitAddresses == null || splitAddresses.Length <= 0)
 			{
 				return;
 			}
-			foreach (string mailAddress in array)
+			foreach (string mailAddress in splitAddresses)
 			{
 				if (MailUtils.ValidateEmailAddress(mailAddress))
 				{
@@ -195,21 +195,21 @@ namespace SendMailLibrary
 			{
 				return;
 			}
-			char c = ',';
+			char separator = ',';
 			if (addresses.Contains(";"))
 			{
-				c = ';';
+				separator = ';';
 			}
 			else if (addresses.Contains(","))
 			{
-				c = ',';
+				separator = ',';
 			}
-			string[] array = addresses.Trim().Split(new char[1] { c }, StringSplitOptions.RemoveEmptyEntries);
-			if (array == null || array.Length <= 0)
+			string[] splitAddresses = addresses.Trim().Split(new char[1] { separator }, StringSplitOptions.RemoveEmptyEntries);
+			if (splitAddresses == null || splitAddresses.Length <= 0)
 			{
 				return;
 			}
-			foreach (string mailAddress in array)
+			foreach (string mailAddress in splitAddresses)
 			{
 				if (MailUtils.ValidateEmailAddress(mailAddress))
 				{
@@ -228,11 +228,11 @@ namespace SendMailLibrary
 			{
 				return;
 			}
-			foreach (string val in filePaths)
+			foreach (string filePath in filePaths)
 			{
-				if (!StringExtensions.IsNullOrWhitespaces(val))
+				if (!StringExtensions.IsNullOrWhitespaces(filePath))
 				{
-					_Attachments.Add(val);
+					_Attachments.Add(filePath);
 				}
 			}
 		}
@@ -241,7 +241,7 @@ namespace SendMailLibrary
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 			// Only OutlookStyle joins with ";"; every other value joins with ",".
-			string text = concatenationMode == EmailTextAddressesConcatenationModes.OutlookStyle ? ";" : ",";
+			string separator = concatenationMode == EmailTextAddressesConcatenationModes.OutlookStyle ? ";" : ",";
 			if (addresses != null)
 			{
 				foreach (MailAddress address in addresses)
@@ -252,7 +252,7 @@ namespace SendMailLibrary
 					{
 						if (stringBuilder.Length > 0)
 						{
-							stringBuilder.Append(text);
+							stringBuilder.Append(separator);
 						}
 						stringBuilder.Append(address.Address.Trim());
 					}

@@ -108,12 +108,12 @@ namespace SendMailLibrary {
 				pars = pars.Replace("\r\n", "<br>");
 				// This is taken before the launch; if Thunderbird was already running, the new
 				// process is reported as having handed the mail to it.
-				Process[] myProcess = Process.GetProcessesByName("Thunderbird");
+				Process[] processesBefore = Process.GetProcessesByName("Thunderbird");
 				ProcessStartInfo thunderbird = new ProcessStartInfo(thunderbirdPath, pars);
 				thunderbird.UseShellExecute = false;
-				Process tw = Process.Start(thunderbird);
-				tw.WaitForExit();
-				if (myProcess != null && myProcess.Length > 0) {
+				Process thunderbirdProcess = Process.Start(thunderbird);
+				thunderbirdProcess.WaitForExit();
+				if (processesBefore != null && processesBefore.Length > 0) {
 					mailSentAsyncronously = true;
 				} else {
 					mailSentAsyncronously = false;

@@ -123,21 +123,21 @@ namespace SendMailLibrary
 
 				AppendInfoLog("Invio mail - Preparazione Subject");
 
-				string SubjectPlainNewLine = string.Empty;
+				string BodyPlainNewLine = string.Empty;
 				// HTML bodies get their CRLFs turned into <BR /> so that line breaks survive
 				// inside the single-line argument.
 				if (msg.BodyIsHtml)
 				{
 					//letto tramite una singola stringa (non ho capito come fare per passare più parametri, quindi glieli passo concatenati ad uno)
 					// - da addestrare in questo formato
-					SubjectPlainNewLine = msg.Body.GetNotNull().Replace("\r\n", "<BR />");
+					BodyPlainNewLine = msg.Body.GetNotNull().Replace("\r\n", "<BR />");
 				}
 				else
 				{
-					SubjectPlainNewLine = msg.Body.GetNotNull();
+					BodyPlainNewLine = msg.Body.GetNotNull();
 				}
 
-				oContent.Append(",body='" + EscapeArgument(SubjectPlainNewLine) + "'");
+				oContent.Append(",body='" + EscapeArgument(BodyPlainNewLine) + "'");
 
 				//preparazione javascript array con elenco allegati
 
