@@ -419,7 +419,7 @@ namespace SendMail
                     return;
                 // The count runs in half-second steps, so a Timeout of 3 gives 6 ticks showing 3,
                 // 2, 2, 1, 1, 0 seconds. It stops early if the dialog is hidden.
-                for (int i = checked(Timeout * 2); i >= 1; i = checked(i + -1))
+                for (int i = checked(Timeout * 2); i >= 1; i--)
                 {
                     MyApp.ProgressDialog.ReportProgress(null, null, string.Format("L'applicazione verrà terminata in {0} secondi", (i / 2).ToString()), 0);
                     Application.DoEvents();
@@ -1102,7 +1102,7 @@ namespace SendMail
                     }
                 }
 
-                j = checked(j + 1);
+                j++;
             }
             while (j <= 30);
             return firmaBuilder.ToString();
@@ -1319,7 +1319,7 @@ namespace SendMail
                         int attempts = 0;
                         while (!success)
                         {
-                            attempts = checked(attempts + 1);
+                            attempts++;
                             // Each attempt clears the clipboard, waits 400 ms and then sets the
                             // text. A failed attempt returns false instead of throwing, so the
                             // loop can try again.

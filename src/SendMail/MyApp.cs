@@ -98,40 +98,35 @@ internal abstract class MyApp
 		_Initialized = false;
 		try
 		{
-			checked
-			{
-				_Logs = new NullDailyLoggingService();
-				// The logger is reset to a null logger before any path work, so the catch block
-				// below always has a logger to write to, even when the file logger was never
-				// created.
-				_ObretorTempDirPath = PathsUtils.CombineWinPath(Directory.GetParent(AppWorkingDirectory).FullName, "Temp");
-				// The temp folder sits beside the application folder, not inside it, because it
-				// uses the parent of the working directory.
-				_LogsDirPath = PathsUtils.CombineWinPath(AppWorkingDirectory, "Log\\Tools");
-				_SendMailIniFilePath = PathsUtils.CombineWinPath(AppWorkingDirectory, "sendmail.ini");
-				_EmailIniFilePath = PathsUtils.CombineWinPath(AppWorkingDirectory, "email.ini");
-				_Logs = SingleFileLoggingService.GetNew(_LogsDirPath, "SendMail", ".log");
-				SingleFileLoggingService singleFileLoggingService = (SingleFileLoggingService)_Logs;
-				// The log file is cleaned once it reaches 1 MB, so it never grows past about that
-				// size.
-				singleFileLoggingService.CleanOnFileSizeReached(1L, SingleFileLoggingService.FileSizeFormats.Mb);
-				_EmailIniFile = new IniFile(EmailIniFilePath);
-				_SendMailIniFile = new IniFile(SendMailIniFilePath);
-				_ProgressDialog = new AppProgressDialog(FullAppTitle);
-				// This is set only after every step above succeeded; any exception leaves it
-				// false.
-				_Initialized = true;
-			}
+			_Logs = new NullDailyLoggingService();
+			// The logger is reset to a null logger before any path work, so the catch block
+			// below always has a logger to write to, even when the file logger was never
+			// created.
+			_ObretorTempDirPath = PathsUtils.CombineWinPath(Directory.GetParent(AppWorkingDirectory).FullName, "Temp");
+			// The temp folder sits beside the application folder, not inside it, because it
+			// uses the parent of the working directory.
+			_LogsDirPath = PathsUtils.CombineWinPath(AppWorkingDirectory, "Log\\Tools");
+			_SendMailIniFilePath = PathsUtils.CombineWinPath(AppWorkingDirectory, "sendmail.ini");
+			_EmailIniFilePath = PathsUtils.CombineWinPath(AppWorkingDirectory, "email.ini");
+			_Logs = SingleFileLoggingService.GetNew(_LogsDirPath, "SendMail", ".log");
+			SingleFileLoggingService singleFileLoggingService = (SingleFileLoggingService)_Logs;
+			// The log file is cleaned once it reaches 1 MB, so it never grows past about that
+			// size.
+			singleFileLoggingService.CleanOnFileSizeReached(1L, SingleFileLoggingService.FileSizeFormats.Mb);
+			_EmailIniFile = new IniFile(EmailIniFilePath);
+			_SendMailIniFile = new IniFile(SendMailIniFilePath);
+			_ProgressDialog = new AppProgressDialog(FullAppTitle);
+			// This is set only after every step above succeeded; any exception leaves it
+			// false.
+			_Initialized = true;
 		}
 		catch (Exception ex)
 		{
-			ProjectData.SetProjectError(ex);
 			if (_Logs != null)
 			{
 				_Logs.AppendError(ex.ToString());
 			}
 			_Initialized = false;
-			ProjectData.ClearProjectError();
 		}
 	}
 

@@ -93,10 +93,8 @@ namespace SendMailLibrary
 			}
 			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex);
 				AppendErrorLog("Invio mail", ex);
 				err = ex.Message;
-				ProjectData.ClearProjectError();
 				return false;
 			}
 		}

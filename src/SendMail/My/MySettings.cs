@@ -15,7 +15,7 @@ internal sealed class MySettings : ApplicationSettingsBase
 {
 	private static bool addedHandler;
 
-	private static object addedHandlerLockObject = RuntimeHelpers.GetObjectValue(new object());
+	private static object addedHandlerLockObject = new object();
 
 	private static MySettings defaultInstance = (MySettings)Synchronized(new MySettings());
 
@@ -25,9 +25,7 @@ internal sealed class MySettings : ApplicationSettingsBase
 		{
 			if (!addedHandler)
 			{
-				object obj = addedHandlerLockObject;
-				ObjectFlowControl.CheckForSyncLockOnValueType(obj);
-				lock (obj)
+				lock (addedHandlerLockObject)
 				{
 					if (!addedHandler)
 					{

@@ -27,7 +27,7 @@ internal sealed class MyProject
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override bool Equals(object o)
 		{
-			return base.Equals(RuntimeHelpers.GetObjectValue(o));
+			return base.Equals(o);
 		}
 
 		[DebuggerHidden]
@@ -54,11 +54,9 @@ internal sealed class MyProject
 		[DebuggerHidden]
 		private static T Create__Instance__<T>(T instance) where T : new()
 		{
-			object obj;
 			if (instance == null)
 			{
-				obj = new T();
-				return (T)obj;
+				return new T();
 			}
 			return instance;
 		}
@@ -66,9 +64,7 @@ internal sealed class MyProject
 		[DebuggerHidden]
 		private void Dispose__Instance__<T>(ref T instance)
 		{
-			ref T reference = ref instance;
-			T val = default(T);
-			reference = val;
+			instance = default(T);
 		}
 
 		[DebuggerHidden]

@@ -28,8 +28,7 @@ internal sealed class Resources
 		{
 			if (resourceMan == null)
 			{
-				ResourceManager resourceManager = new ResourceManager("SendMail.Resources", typeof(Resources).Assembly);
-				resourceMan = resourceManager;
+				resourceMan = new ResourceManager("SendMail.Resources", typeof(Resources).Assembly);
 			}
 			return resourceMan;
 		}
@@ -52,8 +51,7 @@ internal sealed class Resources
 	{
 		get
 		{
-			object @object = RuntimeHelpers.GetObjectValue(ResourceManager.GetObject("Mail_send_receive", resourceCulture));
-			return (Icon)@object;
+			return (Icon)ResourceManager.GetObject("Mail_send_receive", resourceCulture);
 		}
 	}
 }
