@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Web;
 using Microsoft.VisualBasic;
 
 namespace SendMailLibrary
@@ -167,14 +166,11 @@ namespace SendMailLibrary
         }
 
         /// <summary>
-        /// URI-escapes the value, e.g. "A & B\r\nC" gives "A%20%26%20B%0D%0AC", so no CR LF pair
-        /// is left for the replace below.
+        /// URI-escapes the value, e.g. "A & B\r\nC" gives "A%20%26%20B%0D%0AC".
         /// </summary>
         private string encodeValue(string value)
         {
             value = Uri.EscapeDataString(value);
-
-            value = value.Replace(System.Environment.NewLine, "%0d");
 
             return value;
 
