@@ -154,9 +154,6 @@ namespace SendMailLibrary {
 					SmtpClient.EnableSsl = true;
 				}
 				SmtpClient.Send(_email);
-				// Disposed here after a send; using also disposes the message and its attachment
-				// streams when Send throws.
-				_email.Dispose();
 				AppendInfoLog("Invio mail - Completato");
 				return true;
 			} catch (Exception ex) {
